@@ -1,0 +1,43 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+using Tavern.Ralvaro;
+
+namespace Tavern.Social
+{
+    public class TimelineItem : MonoBehaviour
+    {
+        public SNSPost Post;
+        public RawImage IconImage;
+        public Text BodyText;
+
+        /// <summary>
+        /// Content is refreshed each time the item is enabled. A null Post leaves whatever text and
+        /// icon were shown before.
+        /// </summary>
+        void OnEnable()
+        {
+            if (Post != null) {
+                BodyText.text = Post.Text;
+                StartCoroutine(loadIcon(Post.User.Icon));
+            }
+        }
+
+        IEnumerator loadIcon(string url)
+        {
+            var www = new WWW(url);
+
+            yield return www;
+
+            // On a download error the previous icon texture stays.
+            if (www.error != null && www.error.Length > 0) {
+                yield break;
+            }
+
+            IconImage.texture = www.texture;
+        }
+    }
+}
