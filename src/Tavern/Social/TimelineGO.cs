@@ -37,7 +37,7 @@ namespace Tavern.Social
             }
             
             // The Twitter query is a hashtag, while the Weibo query is plain text.
-            var query = Config.Sns == Config.SnsApp.Twitter
+            var query = Config.Sns == SNS.Twitter
                         ? "#勇者27岁独身"
                         : "勇者27岁单身";
             Picker.SearchPost(
@@ -60,7 +60,7 @@ namespace Tavern.Social
 
         public void OnTwitterClick()
         {
-            if (Config.Sns == Config.SnsApp.Twitter) {
+            if (Config.Sns == SNS.Twitter) {
                 Application.OpenURL("https://twitter.com/search?q=%23%e5%8b%87%e8%80%8527%e6%ad%b3%e7%8b%ac%e8%ba%ab");
             } else {
                 Application.OpenURL("https://s.weibo.com/weibo/%25E5%258B%2587%25E8%2580%258527%25E5%25B2%2581%25E5%258D%2595%25E8%25BA%25AB&Refer=index?sudaref=s.weibo.com&display=0&retcode=6102");
