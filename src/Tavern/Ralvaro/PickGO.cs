@@ -28,6 +28,7 @@ namespace Tavern.Ralvaro {
             // The loading animation restarts itself forever, once every 0.5 s, while this object
             // exists.
             StartCoroutine(stepLoading(0));
+            Picker.PickHeroineRank(this, Famous, listUsers);
             yield return new WaitForSeconds(0.5f);
 
             // Pushed after half a second, but OnDestroy always pops. If the object is destroyed

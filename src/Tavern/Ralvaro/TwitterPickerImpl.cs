@@ -28,6 +28,30 @@ namespace Tavern.Ralvaro
             Tweet[] timelines = null;
             Tweet[] favorites = null;
             var heroines = new List<long>();
+            owner.StartCoroutine(calc());
+
+            // Friends are ranked by the account's favourites of their tweets and its replies to
+            // them; the famous accounts follow.
+            IEnumerator calc()
+            {
+                yield return friendsIDs(Client.AccountID, "-1", friends);
+                yield return userTimeline(Client.AccountID, (tweets) => timelines = tweets);
+                yield return favoritesList((tweets) => favorites = tweets);
+                favors.AddRange(favorites.Select((it) => it.user.id));
+                favors.AddRange(timelines.Select((it) => it.in_reply_to_user_id));
+                heroines.AddRange(
+                    friends.Where((it) => !seed.Contains(it))
+                    .OrderByDescending((it) => favors.Count((f) => f == it))
+                    .Take(friendHeroinLimit)
+                );
+                heroines.AddRange(famous.Where((it) => !heroines.Contains(it) && !seed.Contains(it)));
+                if (heroines.Count == 0)
+                {
+                    callback(new SNSUser[]{});
+                    yield break;
+                }
+                yield return usersLookup(heroines, callback);
+            }
         }
         /// <summary>
         /// Pages through friends/ids 5000 IDs at a time and appends each page to result. It

@@ -19,7 +19,7 @@ namespace Tavern.Social
 
         void OnEnable()
         {
-            var canSearch = false;
+            var canSearch = true;
 
             if (canSearch) {
                 search();
