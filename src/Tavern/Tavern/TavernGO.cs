@@ -23,6 +23,7 @@ namespace Tavern.Tavern
 		public StoreSO Store;
 
 		private PopupImage popup;
+		private PopupImage waiting;
 		private GameObject graph;
 		private Action focusDone;
 
@@ -61,6 +62,11 @@ namespace Tavern.Tavern
 			{
 				Action done = focusDone;
 				focusDone = null;
+				popup = waiting;
+				if (popup != null)
+				{
+					popup.gameObject.SetActive(true);
+				}
 				done();
 			}
 			else if (result.Answer == 1)
@@ -88,8 +94,14 @@ namespace Tavern.Tavern
 			QuestionGO question = Instantiate(QuestionPrefab, transform).GetComponent<QuestionGO>();
 			question.FocusCallback = (q, a, done) =>
 			{
-				// Talk rows are split on spaces, so the texts keep theirs as full-width spaces.
+				// An open request waits behind the answer. Talk rows are split on spaces, so the texts
+				// keep theirs as full-width spaces.
 				focusDone = done;
+				waiting = popup;
+				if (waiting != null)
+				{
+					waiting.gameObject.SetActive(false);
+				}
 				openPopup(new string[] { q.Replace(' ', '　'), a.Replace(' ', '　') });
 			};
 		}
