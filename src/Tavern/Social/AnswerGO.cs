@@ -36,6 +36,7 @@ namespace Tavern.Social
 
         void Start()
         {
+            StartCoroutine(stepLoading(0));
             fetchPostQueue();
             BackStack.Push(OnCloseClick);
         }
@@ -75,6 +76,8 @@ namespace Tavern.Social
             } else {
                 prm["sortKey"] = now;
             }
+            QandAServer.Update($"queue/{targetPost}", prm);
+            fetchPostQueue();
 
             if (Audio != null) {
                 Audio.PlayOK();
@@ -91,10 +94,26 @@ namespace Tavern.Social
             }
         }
 
+        /// <summary>
+        /// Shows the waiting question with the least sortKey (fewest answers, then oldest) that is
+        /// not ignored; with none left the dialog closes.
+        /// </summary>
         void fetchPostQueue()
         {
             var now = Util.Now;
-            Destroy(gameObject);
+            QandAServer.Get("queue", (value) => {
+                var queue = (value as Dictionary<string, object>) ?? new Dictionary<string, object>();
+                var key = queue
+                    .Where((e) => !(ignoreKeys.ContainsKey(e.Key) && ignoreKeys[e.Key] + ignoreSec > now))
+                    .OrderBy((e) => Convert.ToInt64(((Dictionary<string, object>)e.Value)["sortKey"]))
+                    .Select((e) => e.Key)
+                    .FirstOrDefault();
+                if (key != null) {
+                    fetchPost(key);
+                    return;
+                }
+                Destroy(gameObject);
+            });
         }
 
         string targetPost;
@@ -102,10 +121,34 @@ namespace Tavern.Social
 
         void fetchPost(string key)
         {
+            QandAServer.Get($"posts/{key}", (value) => {
+                var post = Post.Parse((Dictionary<string, object>)value);
+                targetPost = key;
+                targetPostAnswers = post.answers.Count;
+                QuestionText.text = post.question;
+                LoadingGO.SetActive(false);
+                ContentGO.SetActive(true);
+            });
         }
 
         void sendAnswer()
         {
+            Social.FcmToken((token) => {
+                var answer = new Dictionary<string, object>();
+                answer["body"] = AnswerInput.text;
+                answer["by"] = token ?? String.Empty;
+                QandAServer.Push($"posts/{targetPost}/answers", answer);
+                var now = Util.Now;
+                var answers = targetPostAnswers + 1;
+                var prm = new Dictionary<string, object>();
+                prm["answer"] = answers;
+                prm["mtime"] = now;
+                prm["sortKey"] = Int64.Parse($"{answers}{now}");
+                QandAServer.Update($"queue/{targetPost}", prm);
+                ignoreTarget();
+                CloseCallback(1);
+                Destroy(gameObject);
+            });
         }
 
         const string storeKey = "tavern_answer";

@@ -71,8 +71,27 @@ namespace Tavern.Social
             }
         }
 
+        const string storeKey = "tavern_question";
+
         void sendPost()
         {
+            Social.FcmToken((token) => {
+                var post = new Dictionary<string, object>();
+                post["question"] = QuestionInput.text;
+                post["postBy"] = token ?? String.Empty;
+                var key = QandAServer.Push("posts", post);
+                var now = Util.Now;
+                var queue = new Dictionary<string, object>();
+                queue["sortKey"] = now;
+                queue["answer"] = 0;
+                queue["mtime"] = now;
+                QandAServer.Update($"queue/{key}", queue);
+                PlayerPrefs.SetString(storeKey, key);
+                PlayerPrefs.Save();
+                ContentGO.SetActive(true);
+                LoadingGO.SetActive(false);
+                showPost(Post.Parse(post));
+            });
         }
 
         public void OnCloseClick()
@@ -86,6 +105,20 @@ namespace Tavern.Social
 
         void fetchPost()
         {
+            // 投稿済みなら自分の投稿と回答を見せる
+            var key = PlayerPrefs.GetString(storeKey);
+            if (key.Length > 0) {
+                QandAServer.Get($"posts/{key}", (value) => {
+                    ContentGO.SetActive(true);
+                    LoadingGO.SetActive(false);
+                    if (value != null) {
+                        showPost(Post.Parse((Dictionary<string, object>)value));
+                    } else {
+                        showForm();
+                    }
+                });
+                return;
+            }
             //通常は投稿するフォームを見せる
             ContentGO.SetActive(true);
             LoadingGO.SetActive(false);
