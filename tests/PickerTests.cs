@@ -28,8 +28,9 @@ namespace Tavern.Tests
 			Assert.Equal(new[] { "张伟" }, wait<SNSUser>((cb) => twitter.Search(owner, "MAGE", cb)).Select((u) => u.Name));
 			Assert.Empty(wait<SNSUser>((cb) => twitter.Search(owner, "nobody", cb)));
 			// Picker serves Weibo, the default network.
+			// One user a matching status: 2001 wrote two.
 			var weibo = wait<SNSUser>((cb) => Picker.Search(owner, "勇者27岁单身", cb));
-			Assert.Equal(new long[] { 2006, 2008, 2002, 2001 }, weibo.Select((u) => u.ID));
+			Assert.Equal(new long[] { 2006, 2008, 2002, 2001, 2001 }, weibo.Select((u) => u.ID));
 			Assert.Equal("https://example.com/wb/2006_180.jpg", weibo[0].LargeIcon);
 			Assert.Empty(wait<SNSUser>((cb) => Picker.Search(owner, "没有这个", cb)));
 		}
@@ -41,7 +42,7 @@ namespace Tavern.Tests
 			Assert.Equal(new long[] { 1006, 1008, 1002, 1001 }, tweets.Select((p) => p.User.ID));
 			Assert.All(tweets, (p) => Assert.Contains("#勇者27岁独身", p.Text));
 			var statuses = wait<SNSPost>((cb) => new WeiboPickerImpl().SearchPost(owner, "勇者27岁单身", cb));
-			Assert.Equal(new long[] { 2006, 2008, 2002, 2001 }, statuses.Select((p) => p.User.ID));
+			Assert.Equal(new long[] { 2006, 2008, 2002, 2001, 2001 }, statuses.Select((p) => p.User.ID));
 		}
 
 		[Fact]

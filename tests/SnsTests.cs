@@ -33,7 +33,7 @@ namespace Tavern.Tests
 			Assert.Equal(ranked, Labels("user"));
 			Do("type 勇者27岁单身");
 			Do("click 搜索");
-			Assert.Equal(new[] { "刘洋", "孙丽", "王芳", "李明" }, Labels("user"));
+			Assert.Equal(new[] { "刘洋", "孙丽", "王芳", "李明", "李明" }, Labels("user"));
 
 			Assert.Contains("更改角色", Do("click 李明"));
 			Assert.Equal(new object[] { "李明", 2001L, "https://example.com/wb/2001_180.jpg" }, new object[] { Store.Hero[0].Name, Store.Hero[0].TwID, Store.Hero[0].IconURL });

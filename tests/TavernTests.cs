@@ -114,7 +114,14 @@ namespace Tavern.Tests
 			Do("click 一起吃饭");
 			string result = TapUntil("冒险成功");
 			Assert.Contains("贝蒂和阿尔似乎很合拍", result);
-			Game.Run(2);
+			var heart = Find<ResultGO>().HeartImage[1];
+			bool blinked = false;
+			for (int i = 0; i < 30; i++)
+			{
+				Engine.Frame(0.05f);
+				blinked |= heart.color.Equals(Color.gray);
+			}
+			Assert.True(blinked);
 			var hearts = Find<ResultGO>().HeartImage.Select((e) => e.color.Equals(Color.white));
 			Assert.Equal(new[] { true, true, false, false, false }, hearts);
 
