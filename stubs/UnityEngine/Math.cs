@@ -1,5 +1,5 @@
 // Stand-in for Unity's value types and small statics: Vector2, Vector3, Color, ColorUtility, Rect,
-// RectOffset, Mathf, Random, Time, Screen, Debug.
+// RectOffset, Mathf, Random, Time, Screen.
 using System;
 using System.Globalization;
 
@@ -88,10 +88,5 @@ namespace UnityEngine
 	public static class Screen
 	{
 		public static int width = 1080;
-	}
-
-	public static class Debug
-	{
-		public static void Log(object message) => Console.WriteLine(message);
 	}
 }
