@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Host;
 using Tavern.Common;
@@ -129,6 +131,26 @@ namespace Tavern.Tests
 			Assert.Equal(new[] { "ShowAd insert 45", "HideBanner" }, AdManager.Calls.TakeLast(2));
 			Game.Run(2);
 			Assert.NotNull(Find<Tavern.TavernGO>());
+		}
+
+		[Fact]
+		public void QuestTalkOpeningWithAFadeinStarts()
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Talk", "01_5.txt");
+			File.WriteAllText(file, "fadein\n两人出发了。\n");
+			try
+			{
+				SwallowImage.ChiefID = 0;
+				SwallowImage.BuddyID = 1;
+				SwallowImage.Story = 5;
+				Game.Boot("quest");
+				Game.Run(8);
+				Assert.Contains("两人出发了。", Game.Look());
+			}
+			finally
+			{
+				File.Delete(file);
+			}
 		}
 
 		[Theory]

@@ -273,8 +273,8 @@ namespace Tavern.Quest {
 
         /// <summary>
         /// Builds the script as blocks: text blocks, with each fadein or fadeout marker as its own
-        /// one-line block, always followed by a new text block (which may be empty). Returns
-        /// whether any fadein was found.
+        /// one-line block, always followed by a new text block; text blocks left empty are dropped,
+        /// so a file may open with a marker. Returns whether any fadein was found.
         /// </summary>
         private bool loadScript() {
             Couple c = new Couple(ChiefID, BuddyID);
@@ -321,14 +321,15 @@ namespace Tavern.Quest {
                     scriptElem.Add(line);
                 }
             }
+            script.RemoveAll((e) => e.Count == 0);
             return imgFadeIn;
         }
 
         private void startScript() {
             RectTransform chiefRT = ChiefGO.GetComponent<RectTransform>();
 
-            // A text block left empty after a marker makes this index throw, so every marker in
-            // the file has to be followed by at least one line.
+            // After a last marker with no line behind it, cursor is past the last block and this
+            // index throws, so the last marker in the file has to be followed by at least one line.
             if (script[cursor][0].Equals(Keyword.fadein)) {
                 fadein();
             }
@@ -430,6 +431,7 @@ namespace Tavern.Quest {
 
         private void onLogClick(int cursorAt, int lineAt, int logAt) {
             LogScroll.gameObject.SetActive(false);
+            BackStack.Pop();
 
             if (popupGameObject == null) {
                 return;
