@@ -49,6 +49,13 @@ namespace Tavern.Tests
 			Do("click 从SNS决定");
 			Do("back");
 			Assert.Empty(Labels("user"));
+			// Back from the picker before it takes the back key: the key still leaves the detail.
+			Game.Buttons().First((b) => Game.Label(b) == "从SNS决定").onClick.Invoke();
+			Game.Run(0.3f);
+			Game.Buttons().First((b) => Game.Label(b) == "返回").onClick.Invoke();
+			Game.Run(0.5f);
+			Assert.Contains("?????", Do("back"));
+			Do("click 李明");
 			Do("click 从SNS决定");
 			Do("click 王芳");
 

@@ -23,6 +23,7 @@ namespace Tavern.Ralvaro {
         public Action BackCallback = () => { };
 
         List<GameObject> items = new List<GameObject>();
+        bool pushed;
 
         IEnumerator Start() {
             // The loading animation restarts itself forever, once every 0.5 s, while this object
@@ -31,13 +32,16 @@ namespace Tavern.Ralvaro {
             Picker.PickHeroineRank(this, Famous, listUsers);
             yield return new WaitForSeconds(0.5f);
 
-            // Pushed after half a second, but OnDestroy always pops. If the object is destroyed
-            // sooner, the pop takes off an entry it never pushed.
+            // Pushed after half a second; OnDestroy pops only what was pushed, so an object
+            // destroyed sooner leaves the other screens' entries alone.
             BackStack.Push(new System.Action(OnBackClick));
+            pushed = true;
         }
 
         void OnDestroy() {
-            BackStack.Pop();
+            if (pushed) {
+                BackStack.Pop();
+            }
         }
 
         public void OnSearchClick() {
