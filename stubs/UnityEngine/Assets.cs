@@ -64,7 +64,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>A file: URL is read at once; any other URL fails at once as on a device without network. Yielding it waits a frame.</summary>
-	public class WWW
+	public class WWW : IDisposable
 	{
 		public WWW(string url)
 		{
@@ -89,6 +89,9 @@ namespace UnityEngine
 		public bool isDone => true;
 
 		public static string EscapeURL(string s) => Uri.EscapeDataString(s);
+
+		/// <summary>Nothing to release: the file is read whole at once.</summary>
+		public void Dispose() { }
 	}
 
 	public static class Application

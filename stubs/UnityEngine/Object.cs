@@ -162,6 +162,8 @@ namespace UnityEngine
 			Engine.Run(c);
 			return c;
 		}
+
+		public void StopCoroutine(Coroutine routine) => routine.done = true;
 	}
 
 	public sealed class Coroutine

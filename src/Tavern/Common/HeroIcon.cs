@@ -54,7 +54,7 @@ namespace Tavern.Common
 		{
 			if (!IconCache.ContainsKey(url))
 			{
-				var www = new WWW(url);
+				using var www = new WWW(url);
 				yield return www;
 				if (www.error != null && www.error.Length > 0)
 				{

@@ -30,6 +30,7 @@ namespace Tavern.Popup
         }
 
         private string iconURL;
+        private Coroutine iconLoading;
         
         /// <summary>
         /// Icons requested while the object was inactive are loaded here, since coroutines cannot
@@ -42,7 +43,7 @@ namespace Tavern.Popup
                 return;
             }
 
-            StartCoroutine(loadIcon(iconURL));
+            iconLoading = StartCoroutine(loadIcon(iconURL));
             // Cleared so re-enabling later does not load the same icon again.
             iconURL = null;
         }
@@ -53,6 +54,12 @@ namespace Tavern.Popup
         /// </summary>
         public void Apply(ITalkLine line, Dictionary<string, string> rivalName, Dictionary<string, string> rivalIcon)
         {
+            // An icon still loading or waiting for OnEnable belongs to an earlier line.
+            if (iconLoading != null)
+            {
+                StopCoroutine(iconLoading);
+            }
+            iconURL = null;
             if(line.HeroID == -1)
             {
                 NameText.gameObject.SetActive(false);
@@ -73,7 +80,7 @@ namespace Tavern.Popup
                 {
                     if (this.gameObject.activeInHierarchy)
                     {
-                        StartCoroutine(loadIcon(rivalIcon[line.RivalID]));
+                        iconLoading = StartCoroutine(loadIcon(rivalIcon[line.RivalID]));
                     }
                     else
                     {
@@ -85,7 +92,7 @@ namespace Tavern.Popup
                 {
                     if (this.gameObject.activeInHierarchy)
                     {
-                        StartCoroutine(loadIcon(Store.Hero[line.HeroID].IconURL));
+                        iconLoading = StartCoroutine(loadIcon(Store.Hero[line.HeroID].IconURL));
                     }
                     else
                     {
@@ -124,7 +131,7 @@ namespace Tavern.Popup
         {
             if (!HeroIcon.IconCache.ContainsKey(url))
             {
-                var www = new WWW(url);
+                using var www = new WWW(url);
                 yield return www;
                 if (www.error != null && www.error.Length > 0)
                 {

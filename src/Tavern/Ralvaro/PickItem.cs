@@ -25,7 +25,7 @@ namespace Tavern.Ralvaro {
         }
 
         private IEnumerator loadIcon(string url) {
-            var www = new WWW(url);
+            using var www = new WWW(url);
             yield return www;
             // On a failed download the icon keeps its prefab texture.
             if (www.error != null && www.error.Length > 0) {

@@ -14,6 +14,8 @@ namespace Tavern.Social
         public RawImage IconImage;
         public Text BodyText;
 
+        Texture2D icon;
+
         /// <summary>
         /// Content is refreshed each time the item is enabled. A null Post leaves whatever text and
         /// icon were shown before.
@@ -28,7 +30,7 @@ namespace Tavern.Social
 
         IEnumerator loadIcon(string url)
         {
-            var www = new WWW(url);
+            using var www = new WWW(url);
 
             yield return www;
 
@@ -37,7 +39,10 @@ namespace Tavern.Social
                 yield break;
             }
 
-            IconImage.texture = www.texture;
+            // The icon this item downloaded before is released; a texture it did not make stays.
+            Destroy(icon);
+            icon = www.texture;
+            IconImage.texture = icon;
         }
     }
 }
