@@ -181,8 +181,8 @@ namespace Tavern.Graph
 				}
 			}
 			picker.Famous = nums.ToArray();
-			// Captured before picking so a reselection of the same account does not mark the rank
-			// cache dirty.
+			// Captured before picking so a reselection of the same account, or a clear of a hero
+			// with no account, does not mark the rank cache dirty.
 			long lastTwID = Store.Hero[shownHeroID].TwID;
 			picker.PickCallback = (user) =>
 			{
@@ -201,6 +201,10 @@ namespace Tavern.Graph
 			picker.ClearCallback = () =>
 			{
 				Store.SetHeroTw(shownHeroID, null);
+				if (lastTwID != 0)
+				{
+					twIdDirty = true;
+				}
 				resolveHero();
 				hidePick(pickGO);
 				if (Audio != null)
